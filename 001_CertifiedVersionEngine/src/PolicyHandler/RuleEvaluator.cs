@@ -43,7 +43,7 @@ namespace CertifiedVersionEngine.PolicyHandler
 
             // A new engine is built on every call, so workflow changes are picked up without any
             // caching.
-            var rulesEngine = new RulesEngine.RulesEngine(rules.ToArray(), null, _ruleEvaluationSettings.Settings);
+            var rulesEngine = new RulesEngine.RulesEngine(rules.ToArray(), _ruleEvaluationSettings.Settings);
             List<RuleResultTree>? resultList = null;
             ComplianceResult? complianceResult = null;
             try
@@ -53,7 +53,7 @@ namespace CertifiedVersionEngine.PolicyHandler
                 // they become an Error result.
                 resultList = await rulesEngine.ExecuteAllRulesAsync(operatingSystemWorkflow.ToString(), operatingSystem);
             }
-            catch (ParseException parseException)
+            catch (RulesEngine.Exceptions.RuleException ruleException) when (ruleException.InnerException is ParseException parseException)
             {
                 Serilog.Log.Information(parseException.Message);
                 complianceResult = new ComplianceResult
@@ -78,7 +78,7 @@ namespace CertifiedVersionEngine.PolicyHandler
         public async Task<ComplianceResult> EvaluateDbServerPolicyAsync(IEnumerable<WorkflowRules> rules, DatabaseServerWorkflow databaseServerWorkflow, Database database)
         {
             var featureToken = _usageDataService.FeatureEnterEvent(Feature.PolicyRuleEvaluationListDatabaseServer, null);
-            var rulesEngine = new RulesEngine.RulesEngine(rules.ToArray(), null, _ruleEvaluationSettings.Settings);
+            var rulesEngine = new RulesEngine.RulesEngine(rules.ToArray(), _ruleEvaluationSettings.Settings);
 
             List<RuleResultTree>? resultList = null;
             // Unlike the OS variant, this starts from a default result (Compliant with an empty
@@ -89,7 +89,7 @@ namespace CertifiedVersionEngine.PolicyHandler
             {
                 resultList = await rulesEngine.ExecuteAllRulesAsync(databaseServerWorkflow.ToString(), database);
             }
-            catch (ParseException parseException)
+            catch (RulesEngine.Exceptions.RuleException ruleException) when (ruleException.InnerException is ParseException parseException)
             {
                 Serilog.Log.Information(parseException.Message);
                 complianceResult.Result = ComplianceResult.ResultType.Error;

@@ -1,0 +1,51 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
+
+namespace CertifiedVersionEngine.FileSystem
+{
+    public interface IFileSystemClient
+    {
+        bool FileExists(string path);
+        void MoveFile(string sourcePath, string destinationPath);
+        void DeleteFile(string path);
+        string LoadFromCabFile(string cabFilePath);
+        void SaveConfigFile(string path, string engineMutexId, int port, string thumbprint);
+    }
+
+    public class FileSystemClient : IFileSystemClient
+    {
+        public bool FileExists(string path)
+        {
+            return File.Exists(path);
+        }
+
+        /// <summary>
+        /// Replaces the destination file when it exists.
+        /// </summary>
+        public void MoveFile(string sourcePath, string destinationPath)
+        {
+            File.Move(sourcePath, destinationPath, true);
+        }
+
+        public void DeleteFile(string path)
+        {
+            File.Delete(path);
+        }
+
+        /// <summary>
+        /// Returns the text of the first file in the cabinet.
+        /// </summary>
+        public string LoadFromCabFile(string cabFilePath)
+        {
+            using var stream = File.OpenRead(cabFilePath);
+            return Encoding.UTF8.GetString(CabinetReader.ReadFiles(stream).First().Value);
+        }
+
+        public void SaveConfigFile(string path, string engineMutexId, int port, string thumbprint)
+        {
+            File.WriteAllText(path, JsonConvert.SerializeObject(new { EngineMutexId = engineMutexId, Port = port, Thumbprint = thumbprint }, Formatting.Indented));
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using CertifiedVersionEngine.Types;
+
+namespace CertifiedVersionEngine.Services.Interfaces
+{
+    public interface IAuthenticodeService
+    {
+        SignatureVerificationResult ValidateFileSignature(string filePath);
+    }
+}

@@ -1,0 +1,8 @@
+namespace CertifiedVersionEngine.Store
+{
+    public enum PolicyType
+    {
+        OperatingSystem,
+        DatabaseServer
+    }
+}

@@ -1,0 +1,9 @@
+namespace CertifiedVersionEngine.Types;
+
+public enum SignatureVerificationStatus
+{
+    Unknown,
+    Verified,
+    Untrusted,
+    NotSigned
+}
