@@ -1,0 +1,65 @@
+using System.Windows.Forms;
+using Installer.BLL;
+using Installer.Resources;
+
+namespace Installer.UIL
+{
+    /// <summary>
+    /// Product name, "n of m" text and progress bars for the engine's apply. The engine calls
+    /// these from its own thread.
+    /// </summary>
+    public class ProductInstallation : UserControl
+    {
+        protected readonly Label productLabel = new Label { Dock = DockStyle.Top, Height = 26 };
+        protected readonly Label stepLabel = new Label { Dock = DockStyle.Top, Height = 26 };
+        protected readonly ProgressBar firstBar = new ProgressBar { Dock = DockStyle.Top };
+        protected readonly ProgressBar overallBar = new ProgressBar { Dock = DockStyle.Top };
+
+        public ProductInstallation(Business business)
+        {
+            Controls.Add(overallBar);
+            Controls.Add(new Label { Dock = DockStyle.Top, Height = 20, Text = "Total progress" });
+            Controls.Add(firstBar);
+            Controls.Add(stepLabel);
+            Controls.Add(productLabel);
+        }
+
+        public void SetProductName(string name) => this.OnUiThread(() => productLabel.Text = name);
+        public void ShowProduct(bool visible) => this.OnUiThread(() => productLabel.Visible = visible);
+        public void ShowRestorePointText() => this.OnUiThread(() => stepLabel.Text = strings.rsCreatingRestorePoint);
+        public void SetOverallAquireProgress(int percentage) => this.OnUiThread(() => firstBar.Value = percentage);
+        public void SetOverallExecuteProgress(int percentage) => this.OnUiThread(() => overallBar.Value = percentage);
+
+        public void ShowCacheAcquireBegin(string payloadId, int current, int count) =>
+            this.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductInstallationDownloadingXofY, current, count));
+
+        public void ShowCacheAcquireComplete(string payloadId, int current, int count) => this.OnUiThread(() => firstBar.Value = 100);
+
+        public void ShowExecutePackageBegin(string packageId, int current, int count) =>
+            this.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductInstallationInstallingXofY, current, count));
+
+        public void ShowExecutePackageComplete(string packageId, int current, int count) =>
+            this.OnUiThread(() => overallBar.Value = count == 0 ? 100 : System.Math.Min(100, 100 * current / count));
+
+        public void ShowApplyComplete() => this.OnUiThread(() => { stepLabel.Text = strings.rsProductInstallationDone; overallBar.Value = 100; });
+    }
+
+    /// <summary>
+    /// The removal page: the first bar shows the running package's progress.
+    /// </summary>
+    public class ProductUninstallation : ProductInstallation
+    {
+        public ProductUninstallation(Business business) : base(business)
+        {
+        }
+
+        public void SetPayloadExecuteProgress(int percentage) => this.OnUiThread(() => firstBar.Value = percentage);
+        public void SetOverallExecuteProgressFastTo100() => SetOverallExecuteProgress(100);
+        public void SetUninstallProgress(string text) => this.OnUiThread(() => stepLabel.Text = text);
+
+        public new void ShowExecutePackageBegin(string packageId, int current, int count) =>
+            this.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductUninstallationInstallingXofY, current, count));
+
+        public new void ShowApplyComplete() => this.OnUiThread(() => stepLabel.Text = strings.rsProductUninstallationDone);
+    }
+}

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Installer.BLL;
+using Installer.DAL;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+
+namespace Installer.UIL
+{
+    /// <summary>
+    /// The detected packages with a check box each: those that can be installed, or in uninstall
+    /// and modify mode those present. Products named on the command line come checked.
+    /// </summary>
+    public class ProductSelection : UserControl, IQuestInstallerPage
+    {
+        private readonly Business business;
+        private readonly CheckedListBox grid = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true, IntegralHeight = false };
+        private readonly List<Package> rows = new List<Package>();
+        private int selectedRow;
+
+        public ProductSelection(Business business, string directory)
+        {
+            this.business = business;
+            Controls.Add(grid);
+        }
+
+        public void Setup()
+        {
+            if (IsHandleCreated && business.Packages.Any())
+            {
+                AddPackages();
+            }
+        }
+
+        private bool RemovalMode => business.Command.Action == LaunchAction.Uninstall || business.Command.Action == LaunchAction.Modify;
+
+        public void AddPackages()
+        {
+            this.OnUiThread(() =>
+            {
+                rows.Clear();
+                grid.Items.Clear();
+                foreach (var package in business.Packages.Where(p => p.DisplayNames.Any() && p.Id != "ToadInstallerAssitant"))
+                {
+                    if (RemovalMode && package.State != PackageState.Present)
+                    {
+                        continue;
+                    }
+
+                    rows.Add(package);
+                    var state = package.State == PackageState.Present ? " (installed)" : string.Empty;
+                    grid.Items.Add(package.DisplayNames[0] + state, ProductsHelper.ProductNamesFromArguments.Contains(package.ProductName.ToUpperInvariant()));
+                }
+
+                if (selectedRow < grid.Items.Count)
+                {
+                    grid.SelectedIndex = selectedRow;
+                }
+            });
+        }
+
+        public int SelectedRow
+        {
+            get => grid.SelectedIndex < 0 ? selectedRow : grid.SelectedIndex;
+            set => selectedRow = value;
+        }
+
+        public int SelectedCount => grid.CheckedIndices.Count;
+
+        public bool AllProductsSelected => GridHasProducts && SelectedCount == grid.Items.Count;
+
+        public bool GridHasProducts => grid.Items.Count > 0;
+
+        /// <summary>
+        /// Install marks the checked packages for install. Uninstall and modify keep the
+        /// unchecked ones (Install = 1) and remove the checked ones.
+        /// </summary>
+        public void DoSelection()
+        {
+            for (int i = 0; i < rows.Count; i++)
+            {
+                var check = grid.GetItemChecked(i);
+                rows[i].Install = (RemovalMode ? !check : check) ? 1 : 0;
+            }
+        }
+    }
+}
