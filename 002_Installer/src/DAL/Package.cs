@@ -62,7 +62,7 @@ namespace Installer.DAL
         /// 1 when the package is chosen: to install, or during uninstall to keep.
         /// </summary>
         public int Install { get; set; }
-        public string InstallDir { get; set; }
+        public string InstallDir { get; set; } = string.Empty;
         public string ProductCode { get; set; }
         public Version Version { get; set; }
         public List<string> Tags { get; set; } = new List<string>();
