@@ -1595,6 +1595,8 @@ namespace Installer.BLL
                     {
                         form.ShowDialog();
                     }
+                    Engine.Quit(0);
+                    return;
                 }
 
                 // Any argument, or an uninstall action, sends setup through the command-line

@@ -23,7 +23,7 @@ namespace Installer.UIL
 
         public LicenseAgreement(Business business)
         {
-            Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Text = strings.rsLicense });
+            Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Vertical, Text = strings.rsLicense });
             Controls.Add(agreeBox);
             agreeBox.CheckedChanged += (s, e) => business.mainForm.SetNextEnabled(agreeBox.Checked);
         }
@@ -59,9 +59,9 @@ namespace Installer.UIL
         public FinishError(Business business)
         {
             var lines = business.Packages.Where(p => p.ErrorCode != 0 || !string.IsNullOrEmpty(p.ErrorMessage))
-                .Select(p => string.Format("{0}: error {1}, {2}", p.DisplayNames.FirstOrDefault() ?? p.Id, p.ErrorCode, p.ErrorMessage))
+                .Select(p => string.Format("{0}: error 0x{1:X8}, {2}", p.DisplayNames.FirstOrDefault() ?? p.Id, p.ErrorCode, p.ErrorMessage))
                 .Concat(business.EventStatuses.Select(e => string.Format("{0}: status 0x{1:X}", e.Name, e.Status)));
-            Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ForeColor = Color.DarkRed, Text = strings.rsPackageError + "\r\n\r\n" + string.Join("\r\n", lines) });
+            Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, TabStop = false, ForeColor = Color.DarkRed, Text = strings.rsPackageError + "\r\n\r\n" + string.Join("\r\n", lines) });
         }
     }
 
@@ -73,9 +73,10 @@ namespace Installer.UIL
             Size = new Size(640, 460);
             StartPosition = FormStartPosition.CenterScreen;
             var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-            Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 9), Text = CommandLineHelper.GetHelp() });
+            Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 9), Text = CommandLineHelper.GetHelp() });
             Controls.Add(ok);
             AcceptButton = ok;
+            ActiveControl = ok;
         }
     }
 }
