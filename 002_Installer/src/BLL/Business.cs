@@ -1596,6 +1596,7 @@ namespace Installer.BLL
                         form.ShowDialog();
                     }
                     Engine.Quit(0);
+                    myMutex.Dispose();
                     return;
                 }
 
