@@ -176,5 +176,27 @@ namespace Installer.Tests
             Assert.DoesNotContain("EXCEPTION", host.Log.ToString());
             Assert.Null(host.Business.mainForm);
         }
+
+        private static int[] CheckedProducts(params string[] args)
+        {
+            using var host = new WizardHost(WizardHost.WriteState(), true, args);
+            host.Next();
+            host.Ui(() => host.Page<LicenseAgreement>().Agreed = true);
+            host.Next();
+            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            return host.Ui(() => host.Business.CurrentUserControl.Controls.OfType<CheckedListBox>().Single().CheckedIndices.Cast<int>().ToArray());
+        }
+
+        [Fact]
+        public void InstallWithProductCodes_OpensTheWizardWithThemChecked()
+        {
+            Assert.Equal(new[] { 1 }, CheckedProducts("/install", "/p:520"));
+        }
+
+        [Fact]
+        public void ProductIdArguments_OpenTheWizardWithThemChecked()
+        {
+            Assert.Equal(new[] { 0, 1 }, CheckedProducts("ProductId=101", "ProductIds=520"));
+        }
     }
 }
