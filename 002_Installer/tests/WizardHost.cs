@@ -118,6 +118,17 @@ namespace Installer.Tests
             Idle();
         }
 
+        /// <summary>
+        /// From Welcome, agrees to the licence and waits for the detected products.
+        /// </summary>
+        public void ToProductSelection()
+        {
+            Next();
+            Ui(() => Page<UIL.LicenseAgreement>().Agreed = true);
+            Next();
+            Until(() => Ui(() => Page<UIL.ProductSelection>().GridHasProducts));
+        }
+
         public T Page<T>() where T : Control => Ui(() => Business.CurrentUserControl as T);
 
         public void Check(params int[] rows) => Ui(() =>

@@ -105,10 +105,7 @@ namespace Installer.Tests
         {
             using var host = new WizardHost(WizardHost.WriteState(Optimizer), true);
             var business = host.Business;
-            host.Next();
-            host.Ui(() => host.Page<LicenseAgreement>().Agreed = true);
-            host.Next();
-            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            host.ToProductSelection();
             host.Check(0);
             host.Next();
             host.Next();
@@ -126,10 +123,7 @@ namespace Installer.Tests
         {
             var state = WizardHost.WriteState();
             using var host = new WizardHost(state, true);
-            host.Next();
-            host.Ui(() => host.Page<LicenseAgreement>().Agreed = true);
-            host.Next();
-            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            host.ToProductSelection();
             host.Check(2);
             host.Next();
             host.Next();
@@ -149,10 +143,7 @@ namespace Installer.Tests
         public void PackageAskingForRestart_AsksTheRestartQuestionAtShutdown()
         {
             using var host = new WizardHost(WizardHost.WriteState(), true);
-            host.Next();
-            host.Ui(() => host.Page<LicenseAgreement>().Agreed = true);
-            host.Next();
-            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            host.ToProductSelection();
             host.Check(1);
             host.Next();
             host.Next();
@@ -180,10 +171,7 @@ namespace Installer.Tests
         private static int[] CheckedProducts(params string[] args)
         {
             using var host = new WizardHost(WizardHost.WriteState(), true, args);
-            host.Next();
-            host.Ui(() => host.Page<LicenseAgreement>().Agreed = true);
-            host.Next();
-            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            host.ToProductSelection();
             return host.Ui(() => host.Business.CurrentUserControl.Controls.OfType<CheckedListBox>().Single().CheckedIndices.Cast<int>().ToArray());
         }
 
