@@ -11,7 +11,7 @@ namespace Installer.UIL
     /// The detected packages with a check box each: those that can be installed, or in uninstall
     /// and modify mode those present. Products named on the command line come checked.
     /// </summary>
-    public class ProductSelection : UserControl, IQuestInstallerPage
+    public class ProductSelection : UserControl
     {
         private readonly Business business;
         private readonly CheckedListBox grid = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true, IntegralHeight = false };
@@ -22,14 +22,6 @@ namespace Installer.UIL
         {
             this.business = business;
             Controls.Add(grid);
-        }
-
-        public void Setup()
-        {
-            if (IsHandleCreated && business.Packages.Any())
-            {
-                AddPackages();
-            }
         }
 
         private bool RemovalMode => business.Command.Action == LaunchAction.Uninstall || business.Command.Action == LaunchAction.Modify;
