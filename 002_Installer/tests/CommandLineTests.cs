@@ -106,7 +106,8 @@ namespace Installer.Tests
 
                 Assert.NotNull(line);
                 // The run waits in the help window.
-                Assert.False(process.WaitForExit(2000));
+                var exited = process.WaitForExit(2000);
+                Assert.False(exited, exited ? process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd() : null);
                 process.Kill();
             }
         }
