@@ -76,6 +76,12 @@ namespace Installer.DAL
         public int ErrorCode { get; set; }
         public string ErrorMessage { get; set; }
 
+        /// <summary>
+        /// A product the wizard's pages list: it has a display name and is not the installer
+        /// assistant.
+        /// </summary>
+        public bool IsListedProduct => DisplayNames.Any() && Id != "ToadInstallerAssitant";
+
         public void AddConflictType(ConflictType conflictType)
         {
             if (!ConflictList.Contains(conflictType))

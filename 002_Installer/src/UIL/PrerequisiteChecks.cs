@@ -53,7 +53,7 @@ namespace Installer.UIL
                     ? new Check { Name = "Administrator rights", Result = CheckResult.Passed }
                     : new Check { Name = strings.rsPrerequisiteFailedNotRunningAsAdmin, Result = CheckResult.Error }
             };
-            foreach (var package in business.Packages.Where(p => p.Install == 1 && p.DisplayNames.Any() && p.Id != "ToadInstallerAssitant"))
+            foreach (var package in business.Packages.Where(p => p.Install == 1 && p.IsListedProduct))
             {
                 var prerequisites = package.PrerequisiteList.Concat(package.Tags
                     .Select(t => Enum.TryParse(t.Trim(), out ComponentPrerequistes p) ? p : ComponentPrerequistes.None))

@@ -32,7 +32,7 @@ namespace Installer.UIL
             {
                 rows.Clear();
                 grid.Items.Clear();
-                foreach (var package in business.Packages.Where(p => p.DisplayNames.Any() && p.Id != "ToadInstallerAssitant"))
+                foreach (var package in business.Packages.Where(p => p.IsListedProduct))
                 {
                     if (RemovalMode && package.State != PackageState.Present)
                     {

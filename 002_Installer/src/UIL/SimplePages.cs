@@ -42,7 +42,7 @@ namespace Installer.UIL
     {
         public Final(Business business)
         {
-            var installed = business.Packages.Where(p => p.Install == 1 && p.DisplayNames.Any() && p.Id != "ToadInstallerAssitant").Select(p => p.DisplayNames[0]);
+            var installed = business.Packages.Where(p => p.Install == 1 && p.IsListedProduct).Select(p => p.DisplayNames[0]);
             var runBox = new CheckBox { Dock = DockStyle.Bottom, Height = 30, Text = "Start the main product now",
                 Visible = business.Packages.Any(p => p.Install == 1 && p.ProductName.ToUpperInvariant() == Properties.Utils.ProductNameToadForOracle) };
             runBox.CheckedChanged += (s, e) => ProductsHelper.RunTorChecked = runBox.Checked;
