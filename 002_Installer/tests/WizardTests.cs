@@ -42,7 +42,16 @@ namespace Installer.Tests
             WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
             host.Next();
             Assert.Equal(Business.InstallerSteps.ProductSelection, business.currentStep);
-            host.Check(0);
+            host.Check(0, 1);
+            host.Next();
+            host.Back();
+            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            host.Next();
+            Assert.Equal(Business.InstallerSteps.DestinationSelection, business.currentStep);
+            Assert.Equal(new[] { 1, 1, 0, 1 }, business.Packages.Select(p => p.Install));
+            host.Back();
+            WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
+            host.Ui(() => host.Page<ProductSelection>().Controls.OfType<CheckedListBox>().Single().SetItemChecked(1, false));
             host.Next();
             Assert.Equal(Business.InstallerSteps.DestinationSelection, business.currentStep);
             Assert.Equal(new[] { 1, 0, 0, 1 }, business.Packages.Select(p => p.Install));

@@ -3,13 +3,15 @@ using System.Linq;
 using System.Windows.Forms;
 using Installer.BLL;
 using Installer.DAL;
+using Installer.Resources;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace Installer.UIL
 {
     /// <summary>
     /// The detected packages with a check box each: those that can be installed, or in uninstall
-    /// and modify mode those present. Products named on the command line come checked.
+    /// and modify mode those present. A row comes checked as the user last left it, else when its
+    /// product is named on the command line.
     /// </summary>
     public class ProductSelection : UserControl
     {
@@ -40,8 +42,9 @@ namespace Installer.UIL
                     }
 
                     rows.Add(package);
-                    var state = package.State == PackageState.Present ? " (installed)" : string.Empty;
-                    grid.Items.Add(package.DisplayNames[0] + state, ProductsHelper.ProductNamesFromArguments.Contains(package.ProductName.ToUpperInvariant()));
+                    var state = package.State == PackageState.Present ? " (" + strings.rsProductStatusInstalled + ")" : string.Empty;
+                    var check = business.Selections.TryGetValue(package.Id, out var selected) ? selected : ProductsHelper.ProductNamesFromArguments.Contains(package.ProductName.ToUpperInvariant());
+                    grid.Items.Add(package.DisplayNames[0] + state, check);
                 }
 
                 if (selectedRow < grid.Items.Count)
@@ -65,13 +68,15 @@ namespace Installer.UIL
 
         /// <summary>
         /// Install marks the checked packages for install. Uninstall and modify keep the
-        /// unchecked ones (Install = 1) and remove the checked ones.
+        /// unchecked ones (Install = 1) and remove the checked ones. The checks are kept in
+        /// Selections for when the page is shown again.
         /// </summary>
         public void DoSelection()
         {
             for (int i = 0; i < rows.Count; i++)
             {
                 var check = grid.GetItemChecked(i);
+                business.Selections[rows[i].Id] = check;
                 rows[i].Install = (RemovalMode ? !check : check) ? 1 : 0;
             }
         }
