@@ -37,7 +37,7 @@ namespace Installer.UIL
             Controls.Add(errorLabel);
             Controls.Add(browse);
             Controls.Add(folderBox);
-            Controls.Add(new Label { Dock = DockStyle.Top, Text = "Root folder", Height = 22 });
+            Controls.Add(new Label { Dock = DockStyle.Top, Text = strings.rsProductSelectionRootDir, Height = 22 });
         }
 
         public string Directory

@@ -16,14 +16,14 @@ namespace Installer.UIL
         private static readonly Dictionary<Business.InstallerSteps, string> StepNames = new Dictionary<Business.InstallerSteps, string>
         {
             { Business.InstallerSteps.Welcome, "Welcome" },
-            { Business.InstallerSteps.LicenseAgreement, "License" },
-            { Business.InstallerSteps.ProductLicensing, "Licensing" },
-            { Business.InstallerSteps.ProductSelection, "Products" },
+            { Business.InstallerSteps.LicenseAgreement, strings.rsLicenseAgreementTitle },
+            { Business.InstallerSteps.ProductLicensing, strings.rsProductLicensingTitle },
+            { Business.InstallerSteps.ProductSelection, strings.rsProductSelectionTitle },
             { Business.InstallerSteps.DestinationSelection, "Destination folder" },
             { Business.InstallerSteps.Prerequisite, "Prerequisites" },
-            { Business.InstallerSteps.Installation, "Installation" },
-            { Business.InstallerSteps.Uninstallation, "Removal" },
-            { Business.InstallerSteps.Final, "Finish" }
+            { Business.InstallerSteps.Installation, strings.rsProductInstallationTitle },
+            { Business.InstallerSteps.Uninstallation, strings.rsProductUninstallationTitle },
+            { Business.InstallerSteps.Final, strings.rsFinalTitle }
         };
 
         public Business businessObj;

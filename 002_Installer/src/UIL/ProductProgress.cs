@@ -14,11 +14,12 @@ namespace Installer.UIL
         protected readonly Label stepLabel = new Label { Dock = DockStyle.Top, Height = 26 };
         protected readonly ProgressBar firstBar = new ProgressBar { Dock = DockStyle.Top };
         protected readonly ProgressBar overallBar = new ProgressBar { Dock = DockStyle.Top };
+        protected readonly Label totalLabel = new Label { Dock = DockStyle.Top, Height = 20, Text = strings.rsProductInstallationTotalProgress };
 
         public ProductInstallation(Business business)
         {
             Controls.Add(overallBar);
-            Controls.Add(new Label { Dock = DockStyle.Top, Height = 20, Text = "Total progress" });
+            Controls.Add(totalLabel);
             Controls.Add(firstBar);
             Controls.Add(stepLabel);
             Controls.Add(productLabel);
@@ -51,6 +52,7 @@ namespace Installer.UIL
     {
         public ProductUninstallation(Business business) : base(business)
         {
+            totalLabel.Text = strings.rsProductRemovalTotalProgress;
         }
 
         public void SetPayloadExecuteProgress(int percentage) => this.OnUiThread(() => firstBar.Value = percentage);
