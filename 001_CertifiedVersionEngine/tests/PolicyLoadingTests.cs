@@ -86,6 +86,14 @@ namespace CertifiedVersionEngine.Tests
         }
 
         [Fact]
+        public void PolicySavedWithByteOrderMark_Loads()
+        {
+            Load(new AcceptAll(), Path.Combine(Data, "policy-bom.cab"), restricted: true);
+
+            Assert.Equal("Windows", Assert.Single(_store.GetPolicies()).Workflows[0].WorkflowName);
+        }
+
+        [Fact]
         public void UnsignedFiles_AreRefused()
         {
             _served = Path.Combine(Data, "policy.cab");

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using Newtonsoft.Json;
 
 namespace CertifiedVersionEngine.FileSystem
@@ -35,12 +34,14 @@ namespace CertifiedVersionEngine.FileSystem
         }
 
         /// <summary>
-        /// Returns the text of the first file in the cabinet.
+        /// Returns the text of the first file in the cabinet, read as a text file is (UTF-8 unless
+        /// a byte-order mark says otherwise; the mark is not part of the text).
         /// </summary>
         public string LoadFromCabFile(string cabFilePath)
         {
             using var stream = File.OpenRead(cabFilePath);
-            return Encoding.UTF8.GetString(CabinetReader.ReadFiles(stream).First().Value);
+            using var reader = new StreamReader(new MemoryStream(CabinetReader.ReadFiles(stream).First().Value));
+            return reader.ReadToEnd();
         }
 
         public void SaveConfigFile(string path, string engineMutexId, int port, string thumbprint)
