@@ -47,7 +47,6 @@ namespace Burn
         private IBootstrapperApplication application;
 
         public List<BundlePackage> Packages { get; } = new List<BundlePackage>();
-        public LaunchAction PlannedAction { get; private set; }
 
         /// <summary>
         /// Called with the exit code once Quit has raised Shutdown.
@@ -194,7 +193,6 @@ namespace Burn
         {
             Enqueue(() =>
             {
-                PlannedAction = action;
                 application.OnPlanBegin(Packages.Count);
                 foreach (var package in Packages)
                 {
