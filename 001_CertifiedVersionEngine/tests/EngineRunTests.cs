@@ -18,8 +18,10 @@ namespace CertifiedVersionEngine.Tests
             public void Exit(int exitCode) => ExitCode.TrySetResult(exitCode);
         }
 
-        [Fact]
-        public async Task Engine_PublishesConfigFileWhileProductRuns_ThenRemovesItAndExits()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Engine_PublishesConfigFileWhileProductRuns_ThenRemovesItAndExits(bool hostStops)
         {
             var userFiles = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             var productMutexId = "product-" + Guid.NewGuid();
@@ -58,6 +60,11 @@ namespace CertifiedVersionEngine.Tests
             Assert.Equal(5443, (int)config["Port"]);
             Assert.Matches("^[0-9A-F]{40}$", (string)config["Thumbprint"]);
             Assert.False(shutdown.ExitCode.Task.IsCompleted);
+
+            if (hostStops)
+            {
+                await host.StopAsync();
+            }
 
             productExits.Set();
             Assert.Equal(0, await shutdown.ExitCode.Task.WaitAsync(TimeSpan.FromSeconds(10)));

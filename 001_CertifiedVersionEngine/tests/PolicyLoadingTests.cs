@@ -76,6 +76,16 @@ namespace CertifiedVersionEngine.Tests
         }
 
         [Fact]
+        public void MalformedDownload_IsRefused_AndCacheIsUsed()
+        {
+            _served = Path.Combine(Data, "malformed.cab");
+            File.Copy(Path.Combine(Data, "policy-db.cab"), Path.Combine(_userFiles, "latest_policy.cab"));
+            Load(new AcceptAll(), Path.Combine(Data, "policy.cab"));
+
+            Assert.Equal(new[] { "OracleDatabase", "Windows" }, _store.GetPolicies().ConvertAll(p => p.Workflows[0].WorkflowName));
+        }
+
+        [Fact]
         public void RestrictedInternet_LoadsOnlyPreInstalled()
         {
             File.Copy(Path.Combine(Data, "policy-db.cab"), Path.Combine(_userFiles, "latest_policy.cab"));

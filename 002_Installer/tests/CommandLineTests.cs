@@ -17,6 +17,7 @@ namespace Installer.Tests
         private static readonly string BundleFolder = Path.Combine(WizardHost.Directory, "sample");
         private const string ProgramDataPath = "/tmp/InstallerProgramData";
         private readonly string msiexecLog = Path.GetTempFileName();
+        private string msiexecExitCode = "0";
 
         private Process Start(params string[] args)
         {
@@ -30,6 +31,7 @@ namespace Installer.Tests
             var stubs = Path.GetFullPath(Path.Combine(WizardHost.Directory, "..", "..", "..", "..", "..", "stubs", "bin"));
             start.EnvironmentVariables["PATH"] = stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             start.EnvironmentVariables["MSIEXEC_LOG"] = msiexecLog;
+            start.EnvironmentVariables["MSIEXEC_EXIT"] = msiexecExitCode;
             start.EnvironmentVariables["BURN_STATE"] = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             return Process.Start(start);
         }
@@ -83,6 +85,16 @@ namespace Installer.Tests
             var root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Assert.Contains("Successfully installed products with product codes 101 to " + root, Run("/install", "/qn", "/p:101", "/installdir:" + root));
             Assert.Equal(new[] { "/i " + Extracted("ToadForOracle_x64.msi") + " INSTALLDIR=" + Path.Combine(root, "ToadForOracle") + " /qn" }, MsiexecCalls());
+
+            msiexecExitCode = "87";
+            using (var process = Start("/install", "/qn", "/p:520"))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal(87, process.ExitCode);
+                Assert.Contains("failed with exit code 87", output);
+                Assert.DoesNotContain("Successfully", output);
+            }
         }
 
         [Fact]

@@ -23,6 +23,7 @@ namespace Installer.Tests
             var state = WizardHost.WriteState();
             using var host = new WizardHost(state, true);
             var business = host.Business;
+            business.Engine.NumericVariables["DotNet47PlusVersion"] = 461308;
             Assert.Equal(Business.InstallerSteps.Welcome, business.currentStep);
             Assert.Equal(new[] { "Welcome", "LicenseAgreement", "ProductSelection", "DestinationSelection", "Prerequisite", "Installation", "Final" },
                 business.Steps.Select(s => s.ToString()));
@@ -41,6 +42,11 @@ namespace Installer.Tests
 
             WizardHost.Until(() => host.Ui(() => host.Page<ProductSelection>().GridHasProducts));
             host.Next();
+            Assert.Equal(Business.InstallerSteps.ProductSelection, business.currentStep);
+            var firstForm = business.mainForm;
+            host.Ui(() => { business.UIReloadRequest = true; firstForm.Close(); });
+            WizardHost.Until(() => business.mainForm != firstForm && business.mainForm.IsHandleCreated && business.mainForm.Visible);
+            host.Idle();
             Assert.Equal(Business.InstallerSteps.ProductSelection, business.currentStep);
             host.Check(0, 1);
             host.Next();
@@ -152,6 +158,7 @@ namespace Installer.Tests
         public void PackageAskingForRestart_AsksTheRestartQuestionAtShutdown()
         {
             using var host = new WizardHost(WizardHost.WriteState(), true);
+            host.Engine.Packages.Add(new Burn.StandInEngine.BundlePackage { Id = Business.NetFx45Redist, Payload = Path.Combine(WizardHost.Directory, "payloads", "InstallerAssistant.msi") });
             host.ToProductSelection();
             host.Check(1);
             host.Next();
@@ -165,10 +172,12 @@ namespace Installer.Tests
             Assert.Contains("Shutdown: None", host.Log.ToString());
         }
 
-        [Fact]
-        public void HelpRun_ShowsTheSwitches_AndEndsCleanlyWhenClosed()
+        [Theory]
+        [InlineData("/?")]
+        [InlineData("/repair")]
+        public void HelpRun_ShowsTheSwitches_AndEndsCleanlyWhenClosed(string action)
         {
-            using var host = new WizardHost(WizardHost.WriteState(), false, "/?");
+            using var host = new WizardHost(WizardHost.WriteState(), false, action);
             var help = WizardHost.CloseWindow("Command line", DialogResult.OK);
             Assert.Contains("/installdir:", help.Controls.OfType<TextBox>().Single().Text);
             Assert.True(host.ExitCode.Task.Wait(TimeSpan.FromSeconds(30)));

@@ -42,6 +42,7 @@ namespace CertifiedVersionEngine.Mutex
             System.Threading.Mutex mutex = new System.Threading.Mutex(false, mutexId);
             if (!mutex.WaitOne(100))
             {
+                mutex.Dispose();
                 return null;
             }
 

@@ -153,7 +153,7 @@ namespace CertifiedVersionEngine.PolicyHandler
             {
                 policy = JsonConvert.DeserializeObject<Policy>(contents);
             }
-            catch (JsonSerializationException exception)
+            catch (JsonException exception)
             {
                 Serilog.Log.Debug("Error while deserializing the contents of '" + fileName + "'.");
                 var properties = new Dictionary<string, string>{

@@ -61,8 +61,9 @@ namespace CertifiedVersionEngine.Runtime
                 {
                     break;
                 }
-                // Cancellation during the delay throws, which skips the cleanup below.
-                await Task.Delay(TimeSpan.FromSeconds(3), stoppingToken);
+                // Cancellation ends the delay without throwing, so a stopping host still runs the
+                // cleanup below.
+                await Task.Delay(TimeSpan.FromSeconds(3), stoppingToken).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
 
             Log.Debug("CertifiedVersionEngine.exe will shut down.");

@@ -2,6 +2,7 @@ using System;
 using System.Formats.Asn1;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using CertifiedVersionEngine.Models;
 using CertifiedVersionEngine.Services.Interfaces;
@@ -86,9 +87,15 @@ namespace CertifiedVersionEngine.Services
                     result.CertificateChain.Add(chainElement.Certificate.Subject);
                 }
 
-                // A valid chain is not enough: the leaf certificate, element 0, must also carry
-                // the expected organization name.
-                if (valid)
+                // A valid chain is not enough: the file must still match the hash its signature
+                // carries, and the leaf certificate, element 0, must carry the expected
+                // organization name.
+                if (valid && !FileHashMatchesSignature(filePath))
+                {
+                    result.SignatureVerificationStatus = SignatureVerificationStatus.Untrusted;
+                    result.Message = "File was modified after it was signed.";
+                }
+                else if (valid)
                 {
                     if (result.CertificateChain.Count > 0 && HasOrganization(chain.ChainElements[0].Certificate, "Fabrikam Ltd."))
                     {
@@ -120,6 +127,70 @@ namespace CertifiedVersionEngine.Services
             LogSignatureVerificationResult(filePath, result);
 
             return result;
+        }
+
+        /// <summary>
+        /// Asks WinVerifyTrust, with no UI and no revocation check, whether the file's contents
+        /// still match the hash in its embedded signature.
+        /// </summary>
+        private static bool FileHashMatchesSignature(string filePath)
+        {
+            var path = Marshal.StringToHGlobalUni(filePath);
+            var fileInfo = Marshal.AllocHGlobal(Marshal.SizeOf<WinTrustFileInfo>());
+            try
+            {
+                Marshal.StructureToPtr(new WinTrustFileInfo { cbStruct = Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = path }, fileInfo, false);
+                var data = new WinTrustData
+                {
+                    cbStruct = Marshal.SizeOf<WinTrustData>(),
+                    dwUIChoice = WTD_UI_NONE,
+                    dwUnionChoice = WTD_CHOICE_FILE,
+                    pFile = fileInfo,
+                    dwProvFlags = WTD_HASH_ONLY_FLAG
+                };
+                var action = WINTRUST_ACTION_GENERIC_VERIFY_V2;
+                return WinVerifyTrust(new IntPtr(-1), ref action, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(fileInfo);
+                Marshal.FreeHGlobal(path);
+            }
+        }
+
+        private const int WTD_UI_NONE = 2;
+        private const int WTD_CHOICE_FILE = 1;
+        private const int WTD_HASH_ONLY_FLAG = 0x200;
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new("00AAC56B-CD44-11D0-8CC2-00C04FC295EE");
+
+        [DllImport("wintrust.dll", ExactSpelling = true)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, ref Guid pgActionID, ref WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public int cbStruct;
+            public IntPtr pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
         }
 
         private static bool HasOrganization(X509Certificate2 certificate, string organization)

@@ -1142,9 +1142,9 @@ namespace Installer.BLL
 
         public bool CheckDotNetFramework471Component()
         {
-            // The condition compares the engine variable DotNet47PlusVersion against 461310 as its
-            // threshold.
-            return Engine.EvaluateCondition("DotNet47PlusVersion >= 461310");
+            // The condition compares the engine variable DotNet47PlusVersion against 461308, the
+            // lowest release number of .NET 4.7.1 (the one Windows 10 Fall Creators Update has).
+            return Engine.EvaluateCondition("DotNet47PlusVersion >= 461308");
         }
         public bool CheckVSRedist2017Component(string packageArchitecture)
         {
@@ -1179,14 +1179,15 @@ namespace Installer.BLL
         {
             var packageArchParentDir = string.Empty;
             // A 32-bit package on a 64-bit OS needs the SysWOW64 copy; all other cases check
-            // system32. The Windows directory is fixed at C:\Windows.
+            // system32, which a 32-bit process on a 64-bit OS reaches as Sysnative.
+            var windowsDir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
             if (Environment.Is64BitOperatingSystem && packagearch.ToUpperInvariant() == ArchitectureX86)
             {
-                packageArchParentDir = @"C:\Windows\SysWOW64";
+                packageArchParentDir = Path.Combine(windowsDir, "SysWOW64");
             }
             else
             {
-                packageArchParentDir = @"C:\Windows\system32";
+                packageArchParentDir = Path.Combine(windowsDir, Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess ? "Sysnative" : "system32");
             }
             if (File.Exists(Path.Combine (packageArchParentDir,"ucrtbase.dll")))
                 return true;
@@ -1418,11 +1419,11 @@ namespace Installer.BLL
 
             LogEvent("CacheAcquireBegin");
 
-            // The download progress looks up the package by payload id, so this relies on each
-            // payload id matching its package id.
-            Package package = Packages.Find(p => p.Id.ToUpperInvariant().Equals(e.PayloadId.ToUpperInvariant(), StringComparison.OrdinalIgnoreCase));
+            // The download progress looks up the package by its package id; the .NET
+            // redistributable is never added to Packages.
+            Package package = Packages.Find(p => p.Id.ToUpperInvariant().Equals(e.PackageOrContainerId.ToUpperInvariant(), StringComparison.OrdinalIgnoreCase));
             var mui = CurrentUserControl as ProductInstallation;
-            mui.SetProductName(package.DisplayNames[0]);
+            mui.SetProductName(package != null ? package.DisplayNames[0] : ".NET Framework 4.5");
             // Download progress is shown against selectedProducts, taken from the selection page,
             // not the engine's package count.
             mui.ShowCacheAcquireBegin(e.PayloadId, ++currentProduct, selectedProducts);
@@ -1541,7 +1542,7 @@ namespace Installer.BLL
                 // The mutex is held for the whole wizard run and disposed only after the dialog
                 // loop ends, so a second launch waits 5 ms, fails, and shows the already-running
                 // message.
-                myMutex = new Mutex(false, "global//" + mutextrap);
+                myMutex = new Mutex(false, "Global\\" + mutextrap);
                 if (myMutex.WaitOne(5, false) == false)
                 {
                     MessageBox.Show(strings.rsInstallerAlreadyRunning,
@@ -1589,7 +1590,8 @@ namespace Installer.BLL
                 ProductsHelper.OriginalSourceFolder = Engine.StringVariables["WixBundleOriginalSource"];
 
 
-                if (Command.Action == LaunchAction.Help)
+                // Repair has no wizard flow: without arguments it shows the help, as /? does.
+                if (Command.Action == LaunchAction.Help || (Command.Action == LaunchAction.Repair && !Command.GetCommandLineArgs().Any()))
                 {
                     using (var form = new CommandLineHelp(this))
                     {
@@ -1699,14 +1701,12 @@ namespace Installer.BLL
 
                     if (UIReloadRequest)
                     {
-                        // On a reload from product selection, the selected row and directory are
-                        // read from CurrentUserControl cast to two different control types. Only
-                        // one of these casts can be non-null at a time, so this branch depends on
-                        // what CurrentUserControl holds when the reload is requested.
+                        // On a reload from product selection, the selected row is kept; the
+                        // directory is read from a destination page only, and is kept otherwise.
                         if (currentStep == InstallerSteps.ProductSelection)
                         {
                             selectedProductIndex = (CurrentUserControl as ProductSelection).SelectedRow;
-                            directory = (CurrentUserControl as DestinationSelection).Directory;
+                            directory = (CurrentUserControl as DestinationSelection)?.Directory ?? directory;
                         }
                     }
 
@@ -2109,10 +2109,10 @@ namespace Installer.BLL
             }
         }
 
-        public void CloseInstaller()
+        public void CloseInstaller(int exitCode = 0)
         {
-            Engine.Quit(0);
-            System.Environment.Exit(0);
+            Engine.Quit(exitCode);
+            System.Environment.Exit(exitCode);
         }
 
         public void DoBack()

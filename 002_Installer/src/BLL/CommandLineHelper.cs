@@ -21,6 +21,7 @@ namespace Installer.BLL
 		private static bool areProductsSet = false;
 		private static bool isInstallDirSet = false;
 		private static string errorMessage;
+		private static int exitCode;
 		private static string successMessage;
 		private static string joinedCommand;
 		private static CliAction cliAction;
@@ -69,7 +70,7 @@ namespace Installer.BLL
 			{
 				case "/extract":
 					Extract();
-					business.LogEvent(successMessage);
+					business.LogEvent(errorMessage ?? successMessage);
 					business.CloseInstaller();
 					break;
 				case "/install":
@@ -84,16 +85,16 @@ namespace Installer.BLL
 						break;
 					}
 					Install();
-					business.LogEvent(successMessage);
-					business.CloseInstaller();
+					business.LogEvent(errorMessage ?? successMessage);
+					business.CloseInstaller(exitCode);
 					break;
 				case "/uninstall":
 				case "/x":
 					if (ProductsHelper.IsSilentInstall)
 					{
 						Uninstall();
-						business.LogEvent(successMessage);
-						business.CloseInstaller();
+						business.LogEvent(errorMessage ?? successMessage);
+						business.CloseInstaller(exitCode);
 						break;
 					}
 					CliAction = CliAction.Uninstall;
@@ -155,7 +156,8 @@ namespace Installer.BLL
 					businessObj.LogEvent(errorMessage);
 					ShowHelp();
 				}
-				// Also set after a bad list, in which case the filters below match no file.
+				// Also set after a bad list, in which case the filters below match no file and the
+				// run ends on the error message, not on a success message.
 				areProductsSet = true;
 			}
 			catch
@@ -399,6 +401,13 @@ namespace Installer.BLL
 			process.StartInfo = procInfo;
 			process.Start();
 			process.WaitForExit();
+			// A failed run is logged, and its exit code becomes the run's in place of success.
+			if (process.ExitCode != 0)
+			{
+				exitCode = process.ExitCode;
+				errorMessage = string.Format("{0}: msiexec {1} failed with exit code {2}", joinedCommand, command, exitCode);
+				businessObj.LogEvent(errorMessage);
+			}
 			process.Close();
 		}
 

@@ -29,7 +29,7 @@ namespace Installer.BLL
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
 
-            WebResponse response;
+            WebResponse response = null;
             try
             {
                 response = request.GetResponse();
@@ -38,21 +38,34 @@ namespace Installer.BLL
                 // A null resolver stops the response from pulling in external entities or DTDs.
                 doc.XmlResolver = null;
                 doc.LoadXml(xmlResult);
-                // The reply must have a root element named "string". Any other root gives a null
-                // reference that is not caught here.
-                downloadurl = doc["string"].InnerText;
+                // The reply must have a root element named "string"; any other root holds no URL.
+                downloadurl = (doc["string"] ?? throw new XmlException("The reply holds no download URL.")).InnerText;
                 response.Dispose();
                 return true;
             }
+            catch (XmlException xe)
+            {
+                response.Dispose();
+                downloadurl = "Web Service error: " + xe.Message;
+                return false;
+            }
             catch (WebException we)
             {
-                // An HTTP error status with a body is read as an ErrorData/Reason XML document.
+                // An HTTP error status with a body is read as an ErrorData/Reason XML document; any
+                // other body (an HTML error page, say) gives the exception's message instead.
                 if (we.Response != null)
                 {
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
-                    doc.LoadXml(GetReponseString(we.Response));
-                    downloadurl = "Web Service error: " + doc["ErrorData"]["Reason"].InnerText;
+                    try
+                    {
+                        doc.LoadXml(GetReponseString(we.Response));
+                    }
+                    catch (XmlException)
+                    {
+                    }
+                    we.Response.Dispose();
+                    downloadurl = "Web Service error: " + (doc["ErrorData"]?["Reason"]?.InnerText ?? we.Message);
                 }
                 else
                 {
