@@ -38,7 +38,7 @@ namespace CertifiedVersionEngine.NotificationLimiter
                 }
                 else
                 {
-                    _ruleInstanceRepository.IncrementNotificationCount((procedure),policyType);
+                    _ruleInstanceRepository.IncrementNotificationCount(procedure, policyType);
 
                     hasNotificationLimit = procedure.Notification.NagCount != 0 && _ruleInstanceRepository.GetNotificationCount(id, policyType) > procedure.Notification.NagCount;
                 }

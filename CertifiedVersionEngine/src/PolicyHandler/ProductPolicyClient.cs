@@ -95,7 +95,7 @@ namespace CertifiedVersionEngine.PolicyHandler
 
         private string FormatQuery(string productId, string productVersion)
         {
-            return string.Format($"{_options.ApiBase}/" + string.Format(_options.Query, productId, productVersion));
+            return $"{_options.ApiBase}/" + string.Format(_options.Query, productId, productVersion);
         }
 
         /// <summary>

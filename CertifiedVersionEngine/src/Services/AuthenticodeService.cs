@@ -29,7 +29,7 @@ namespace CertifiedVersionEngine.Services
             set => urlRetrievalTimeoutSeconds = Math.Max(MinimumTimeoutSeconds, Math.Min(MaximumTimeoutSeconds, value));
         }
 
-        public X509RevocationMode RevocationMode { get; set; } = X509RevocationMode.Online;
+        public X509RevocationMode RevocationMode { get; set; } = DEFAULT_REVOCATION_MODE;
     }
 
     public class AuthenticodeService : IAuthenticodeService
