@@ -52,7 +52,7 @@ namespace Installer.BLL
         #endregion
 
         #region Constants
-        private static string mutextrap = "{C59AC91C-8F0B-4C69-A3AE-3373CAC7AE1C}";
+        private static string mutexId = "{C59AC91C-8F0B-4C69-A3AE-3373CAC7AE1C}";
         public const string PostfixPackage = "_PACKAGE";
         public const string PostfixPackageDefine = "_PACKAGE_DEFINE";
         public const string PostfixInstall = "_INSTALL";
@@ -682,14 +682,14 @@ namespace Installer.BLL
             switch (Command.Action)
             {
                 case LaunchAction.Install:
-                    var mui = CurrentUserControl as ProductInstallation;
-                    mui.SetOverallExecuteProgress(e.OverallPercentage);
+                    var installPage = CurrentUserControl as ProductInstallation;
+                    installPage.SetOverallExecuteProgress(e.OverallPercentage);
                     break;
                 case LaunchAction.Uninstall:
                 case LaunchAction.Modify:
-                    var mul = CurrentUserControl as ProductUninstallation;
-                    mul.SetPayloadExecuteProgress(e.ProgressPercentage);
-                    mul.SetOverallExecuteProgress(e.OverallPercentage);
+                    var uninstallPage = CurrentUserControl as ProductUninstallation;
+                    uninstallPage.SetPayloadExecuteProgress(e.ProgressPercentage);
+                    uninstallPage.SetOverallExecuteProgress(e.OverallPercentage);
                     break;
             }
         }
@@ -705,13 +705,13 @@ namespace Installer.BLL
             switch (Command.Action)
             {
                 case LaunchAction.Install:
-                    var mui = CurrentUserControl as ProductInstallation;
-                    mui.ShowExecutePackageComplete(e.PackageId, currentProduct, enginepackagecount);
+                    var installPage = CurrentUserControl as ProductInstallation;
+                    installPage.ShowExecutePackageComplete(e.PackageId, currentProduct, enginepackagecount);
                     break;
                 case LaunchAction.Uninstall:
                 case LaunchAction.Modify:
-                    var mul = CurrentUserControl as ProductUninstallation;
-                    mul.ShowExecutePackageComplete(e.PackageId, currentProduct, enginepackagecount);
+                    var uninstallPage = CurrentUserControl as ProductUninstallation;
+                    uninstallPage.ShowExecutePackageComplete(e.PackageId, currentProduct, enginepackagecount);
                     break;
             }
             
@@ -793,35 +793,35 @@ namespace Installer.BLL
                 switch (Command.Action)
                 {
                     case LaunchAction.Install:
-                        var mui = CurrentUserControl as ProductInstallation;
+                        var installPage = CurrentUserControl as ProductInstallation;
                         if (e.PackageId == NetFx45Redist)
                         {
-                            mui.SetProductName(".NET Framework 4.5");
+                            installPage.SetProductName(".NET Framework 4.5");
                         }
                         else
                         {
                             // Find may return null when the engine runs a package that was never
                             // recorded in DetectPackageBegin.
-                            mui.SetProductName(package.DisplayNames[0]);
+                            installPage.SetProductName(package.DisplayNames[0]);
                         }
                         // currentProduct is a 1-based counter that feeds the progress text "n of
                         // enginepackagecount". It is reset in ExecuteBegin and CacheBegin.
-                        mui.ShowExecutePackageBegin(e.PackageId, ++currentProduct, enginepackagecount);
+                        installPage.ShowExecutePackageBegin(e.PackageId, ++currentProduct, enginepackagecount);
                         LogEvent("ShowExecutePackageBegin", string.Format("the enginepackage count is [{0}]", enginepackagecount));
                         break;
                     case LaunchAction.Uninstall:
                     case LaunchAction.Modify:
-                        var mul = CurrentUserControl as ProductUninstallation;
+                        var uninstallPage = CurrentUserControl as ProductUninstallation;
                         if (e.PackageId == NetFx45Redist)
                         {
-                            mul.SetProductName(".NET Framework 4.5");
+                            uninstallPage.SetProductName(".NET Framework 4.5");
                         }
                         else
                         {
-                            mul.SetProductName(package.DisplayNames[0]);
+                            uninstallPage.SetProductName(package.DisplayNames[0]);
                             ProductsHelper.ProductsSelectedForUninstall.Add(package.ProductName);
                         }
-                        mul.ShowExecutePackageBegin(e.PackageId, ++currentProduct, enginepackagecount);
+                        uninstallPage.ShowExecutePackageBegin(e.PackageId, ++currentProduct, enginepackagecount);
                         break;
                 }
             }
@@ -831,11 +831,11 @@ namespace Installer.BLL
             switch (Command.Action)
             {
                 case LaunchAction.Install:
-                    var mui = CurrentUserControl as ProductInstallation;
+                    var installPage = CurrentUserControl as ProductInstallation;
                     break;
                 case LaunchAction.Uninstall:
                 case LaunchAction.Modify:
-                    var mul = CurrentUserControl as ProductUninstallation;
+                    var uninstallPage = CurrentUserControl as ProductUninstallation;
                     break;
             }
 
@@ -871,15 +871,15 @@ namespace Installer.BLL
             switch (Command.Action)
             {
                 case LaunchAction.Install:
-                    var mui = CurrentUserControl as ProductInstallation;
-                    mui.ShowProduct(true);
+                    var installPage = CurrentUserControl as ProductInstallation;
+                    installPage.ShowProduct(true);
                     break;
                 case LaunchAction.Uninstall:
                 case LaunchAction.Modify:
                     if (e.PackageCount == 0)
                     {
-                        var mul = CurrentUserControl as ProductUninstallation;
-                        mul.SetUninstallProgress(string.Empty);
+                        var uninstallPage = CurrentUserControl as ProductUninstallation;
+                        uninstallPage.SetUninstallProgress(string.Empty);
                     }
                     break;
             }
@@ -1372,7 +1372,7 @@ namespace Installer.BLL
             LogEvent("CacheComplete", string.Format("Status=[0x{0}]", e.Status.ToString("X")));
             LogEventStatus("CacheComplete", e.Status);
 
-            var mui = CurrentUserControl as ProductInstallation;
+            var installPage = CurrentUserControl as ProductInstallation;
         }
         void Business_CacheBegin(object sender, CacheBeginEventArgs e)
         {
@@ -1408,10 +1408,10 @@ namespace Installer.BLL
                 ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.HttpServerAuthentication, e.PackageOrContainerId, e.Status, msg, 0, array, 0);
                 Business_Error(sender, e2);
             }
-            var mui = CurrentUserControl as ProductInstallation;
+            var installPage = CurrentUserControl as ProductInstallation;
             // This cast assumes the install page. During uninstall, CurrentUserControl is a
-            // ProductUninstallation, so mui would be null here.
-            mui.ShowCacheAcquireComplete(e.PayloadId, currentProduct, selectedProducts);
+            // ProductUninstallation, so installPage would be null here.
+            installPage.ShowCacheAcquireComplete(e.PayloadId, currentProduct, selectedProducts);
         }
 
         void Business_CacheAcquireBegin(object sender, CacheAcquireBeginEventArgs e)
@@ -1422,12 +1422,12 @@ namespace Installer.BLL
             // The download progress looks up the package by its package id; the .NET
             // redistributable is never added to Packages.
             Package package = Packages.Find(p => p.Id.ToUpperInvariant().Equals(e.PackageOrContainerId.ToUpperInvariant(), StringComparison.OrdinalIgnoreCase));
-            var mui = CurrentUserControl as ProductInstallation;
-            mui.SetProductName(package != null ? package.DisplayNames[0] : ".NET Framework 4.5");
+            var installPage = CurrentUserControl as ProductInstallation;
+            installPage.SetProductName(package != null ? package.DisplayNames[0] : ".NET Framework 4.5");
             // Download progress is shown against selectedProducts, taken from the selection page,
             // not the engine's package count.
-            mui.ShowCacheAcquireBegin(e.PayloadId, ++currentProduct, selectedProducts);
-            mui.ShowProduct(true);
+            installPage.ShowCacheAcquireBegin(e.PayloadId, ++currentProduct, selectedProducts);
+            installPage.ShowProduct(true);
         }
         void Business_ApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
@@ -1438,21 +1438,21 @@ namespace Installer.BLL
             switch (Command.Action)
             {
                 case LaunchAction.Install:
-                    var mui = CurrentUserControl as ProductInstallation;
-                    mui.ShowApplyComplete();
+                    var installPage = CurrentUserControl as ProductInstallation;
+                    installPage.ShowApplyComplete();
                     currentStep = InstallerSteps.Final;
                     UpdatePanel();
                     mainForm.UpdateWizardSteps();
                     break;
                 case LaunchAction.Uninstall:
                 case LaunchAction.Modify:
-                    var mul = CurrentUserControl as ProductUninstallation;
+                    var uninstallPage = CurrentUserControl as ProductUninstallation;
                     mainForm.SetCancelVisible(false);
 
-                    mul.SetOverallExecuteProgressFastTo100();
+                    uninstallPage.SetOverallExecuteProgressFastTo100();
                     // The Finish text has to be set on the form's thread, because ApplyComplete
                     // runs on an engine thread.
-                    mul.ShowApplyComplete();
+                    uninstallPage.ShowApplyComplete();
 
                     //Switch next button to say finished instead of next
                     if (mainForm.InvokeRequired)
@@ -1485,13 +1485,13 @@ namespace Installer.BLL
             switch (Command.Action)
             {
                 case LaunchAction.Install:
-                    var mui = CurrentUserControl as ProductInstallation;
-                    mui.ShowRestorePointText();
+                    var installPage = CurrentUserControl as ProductInstallation;
+                    installPage.ShowRestorePointText();
                     break;
                 case LaunchAction.Uninstall:
                 case LaunchAction.Modify:
-                    var mul = CurrentUserControl as ProductUninstallation;
-                    mul.ShowRestorePointText();
+                    var uninstallPage = CurrentUserControl as ProductUninstallation;
+                    uninstallPage.ShowRestorePointText();
                     break;
             }
         }
@@ -1542,7 +1542,7 @@ namespace Installer.BLL
                 // The mutex is held for the whole wizard run and disposed only after the dialog
                 // loop ends, so a second launch waits 5 ms, fails, and shows the already-running
                 // message.
-                myMutex = new Mutex(false, "Global\\" + mutextrap);
+                myMutex = new Mutex(false, "Global\\" + mutexId);
                 if (myMutex.WaitOne(5, false) == false)
                 {
                     MessageBox.Show(strings.rsInstallerAlreadyRunning,
@@ -1587,7 +1587,7 @@ namespace Installer.BLL
                 // is caught by the outer SystemException handler as fatal.
                 InstallerDetails.IsMultilang = Boolean.Parse(Engine.StringVariables["IsMultilang"]);
 
-                ProductsHelper.OriginalSourceFolder = Engine.StringVariables["WixBundleOriginalSource"];
+                ProductsHelper.OriginalSourcePath = Engine.StringVariables["WixBundleOriginalSource"];
 
 
                 // Repair has no wizard flow: without arguments it shows the help, as /? does.
@@ -1784,12 +1784,12 @@ namespace Installer.BLL
 
         public void RemoveExisting()
         {
-            bool m = false;
+            bool removedAny = false;
             foreach (var package in Packages)
             {
                 if ((package.RemoveExisting == true) && (package.Install == 1))
                 {
-                    m = true;
+                    removedAny = true;
                     Engine.Log(LogLevel.Standard, string.Format("*** START UNINSTALL {0} ***", package.ProductCode));
                     // The fourth argument is the Windows Installer property string REBOOT="R",
                     // passed into this removal.
@@ -1797,7 +1797,7 @@ namespace Installer.BLL
                     Engine.Log(LogLevel.Standard, "*** UNINSTALL DONE ***");
                 }
             }
-            if (m)
+            if (removedAny)
             {
                 Engine.Detect();
             }

@@ -141,12 +141,12 @@ namespace Installer.BLL
 		{
 			try
 			{
-				var delimeter1 = new char[] { ':' };
-				var delimeter2 = new char[] { ',' };
+				var switchDelimiter = new char[] { ':' };
+				var listDelimiter = new char[] { ',' };
 				// "/p:101,520" splits into "/p" and "101,520", then into "101" and "520"; a
 				// missing colon makes index 1 throw and lands in the catch.
-				var splitCommand = command.Split(delimeter1);
-				productsList = splitCommand[1].Split(delimeter2).ToList();
+				var splitCommand = command.Split(switchDelimiter);
+				productsList = splitCommand[1].Split(listDelimiter).ToList();
 				// Unknown codes are dropped, so a list with only unknown codes leaves the name
 				// list empty and triggers the message below.
 				PopulateProductNamesFromArguments(productsList);
@@ -309,7 +309,7 @@ namespace Installer.BLL
 					CopyInstallersFromTempLocationToCustomLocation(string.Empty, true);
 					// Without a target folder the packages are copied next to the running bundle
 					// file.
-					successMessage = string.Format("Successfully extracted products with product codes {0} out of Single installer to {1}", string.Join(",", productsList), Path.GetDirectoryName(ProductsHelper.OriginalSourceFolder));
+					successMessage = string.Format("Successfully extracted products with product codes {0} out of Single installer to {1}", string.Join(",", productsList), Path.GetDirectoryName(ProductsHelper.OriginalSourcePath));
 				}
 			}
 			else
@@ -322,7 +322,7 @@ namespace Installer.BLL
 				else
 				{
 					CopyInstallersFromTempLocationToCustomLocation(string.Empty, false);
-					successMessage = string.Format("Successfully extracted all products out of Single installer to {0}", Path.GetDirectoryName(ProductsHelper.OriginalSourceFolder));
+					successMessage = string.Format("Successfully extracted all products out of Single installer to {0}", Path.GetDirectoryName(ProductsHelper.OriginalSourcePath));
 				}
 			}
 			RemoveTempLocation();
@@ -343,12 +343,12 @@ namespace Installer.BLL
 					{
 						if (productNamesFromArguments.Any(s => file.ToUpper().Contains(s)))
 						{
-							File.Copy(file, Path.Combine(Path.GetDirectoryName(ProductsHelper.OriginalSourceFolder), Path.GetFileName(file)), true);
+							File.Copy(file, Path.Combine(Path.GetDirectoryName(ProductsHelper.OriginalSourcePath), Path.GetFileName(file)), true);
 						}
 					}
 					else
 					{
-						File.Copy(file, Path.Combine(Path.GetDirectoryName(ProductsHelper.OriginalSourceFolder), Path.GetFileName(file)), true);
+						File.Copy(file, Path.Combine(Path.GetDirectoryName(ProductsHelper.OriginalSourcePath), Path.GetFileName(file)), true);
 					}
 
 				}
@@ -381,7 +381,7 @@ namespace Installer.BLL
 			string attachedContainerLocation = Path.Combine(tempLocation, "AttachedContainer");
 			// The bundle file itself is read as a Burn container; both the UX payload and the
 			// attached packages land under the temp folder.
-			using (BurnReader br = BurnReader.Open(ProductsHelper.OriginalSourceFolder, null))
+			using (BurnReader br = BurnReader.Open(ProductsHelper.OriginalSourcePath, null))
 			{
 				br.ExtractUXContainer(uxLocation, tempLocation);
 				br.ExtractAttachedContainer(attachedContainerLocation, tempLocation);

@@ -43,7 +43,7 @@ namespace Installer.BLL
 		public static bool IsUninstall { get; set; }
 		public static bool RunTorChecked { get; set; }
 		public static string TorInstallLocation { get; set; }
-		public static string OriginalSourceFolder { get; set; }
+		public static string OriginalSourcePath { get; set; }
 		public static Version InstalledTorVersion { get; set; }
 		public static Version LatestTorVersion { get; set; }
 		public static List<string> CommandLineArguments { get => commandLineArguments; set => commandLineArguments = value; }
@@ -127,14 +127,14 @@ namespace Installer.BLL
 			
 				// The copy is refreshed only when the running bundle has a higher file version; a
 				// missing FileVersion makes the Version constructor throw.
-				var installerCopyvVersion = new Version(FileVersionInfo.GetVersionInfo(OriginalSourceFolder).FileVersion);
+				var sourceInstallerVersion = new Version(FileVersionInfo.GetVersionInfo(OriginalSourcePath).FileVersion);
 				var destinationInstallerVersion = new Version(FileVersionInfo.GetVersionInfo(fullDestinationPath).FileVersion);
-				if (installerCopyvVersion > destinationInstallerVersion)
+				if (sourceInstallerVersion > destinationInstallerVersion)
 				{
-					File.Copy(OriginalSourceFolder, fullDestinationPath, true);
+					File.Copy(OriginalSourcePath, fullDestinationPath, true);
 				}
 			}
-			else { File.Copy(OriginalSourceFolder, fullDestinationPath, true); }
+			else { File.Copy(OriginalSourcePath, fullDestinationPath, true); }
 
 		}
     }
