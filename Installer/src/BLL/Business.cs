@@ -441,10 +441,7 @@ namespace Installer.BLL
             }                           
             if (e.Result == Result.Error)
             {
-                string[] array = new string[0];
-                String msg = "Unknown Error";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.Elevate, "ResolveSource", 101, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.Elevate, "ResolveSource", 101, "Unknown Error", 0, new string[0], 0));
             }
         }
         private bool GetUrlForPackageById(string packageid, out string new_url)
@@ -453,8 +450,7 @@ namespace Installer.BLL
             // Find returns null for an unknown id, and the ShortName access on the next line would
             // then throw inside the engine callback.
             Package currentPackage = this.Packages.Find(p => p.Id.ToUpperInvariant().Equals(packageid.ToUpperInvariant(), StringComparison.OrdinalIgnoreCase));
-            var ShortName = currentPackage.ShortName;          
-            return GetUrlForPackageByShortName(ShortName, out new_url, out requesturl, out fileid);
+            return GetUrlForPackageByShortName(currentPackage.ShortName, out new_url, out requesturl, out fileid);
         }
 
         private bool GetUrlForPackageByShortName(string packageShortName, out string new_url, out string requesturl, out string fileid)
@@ -501,10 +497,7 @@ namespace Installer.BLL
             LogEventStatus("RegisterComplete", e.Status);
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "Unknown Error";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.Elevate, "RegisterComplete", 510, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.Elevate, "RegisterComplete", 510, "Unknown Error", 0, new string[0], 0));
             }
         }
 
@@ -560,10 +553,7 @@ namespace Installer.BLL
 
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "Unknown Error";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.WindowsInstaller, e.PackageId, e.Status, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.WindowsInstaller, e.PackageId, e.Status, "Unknown Error", 0, new string[0], 0));
             }
         }
 
@@ -717,10 +707,7 @@ namespace Installer.BLL
             
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "Failed to configure per-machine MSI package.";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.WindowsInstaller, e.PackageId, e.Status, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.WindowsInstaller, e.PackageId, e.Status, "Failed to configure per-machine MSI package.", 0, new string[0], 0));
             }
         }
 
@@ -828,18 +815,6 @@ namespace Installer.BLL
         }
         void Business_ExecuteMsiMessage(object sender, ExecuteMsiMessageEventArgs e)
         {
-            switch (Command.Action)
-            {
-                case LaunchAction.Install:
-                    var installPage = CurrentUserControl as ProductInstallation;
-                    break;
-                case LaunchAction.Uninstall:
-                case LaunchAction.Modify:
-                    var uninstallPage = CurrentUserControl as ProductUninstallation;
-                    break;
-            }
-
-
         }
         void Business_ExecuteFilesInUse(object sender, ExecuteFilesInUseEventArgs e)
         {
@@ -851,10 +826,7 @@ namespace Installer.BLL
             LogEventStatus("ExecuteComplete", e.Status);
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "Unknown Error";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.WindowsInstaller, "ExecuteComplete", e.Status, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.WindowsInstaller, "ExecuteComplete", e.Status, "Unknown Error", 0, new string[0], 0));
             }
         }      
         void Business_ExecuteBegin(object sender, ExecuteBeginEventArgs e)
@@ -912,10 +884,7 @@ namespace Installer.BLL
             LogEventStatus("DetectUpdateComplete", e.Status);
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "Unknown Error";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.WindowsInstaller, "DetectUpdateComplete", e.Status, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.WindowsInstaller, "DetectUpdateComplete", e.Status, "Unknown Error", 0, new string[0], 0));
             }
         }
         void Business_DetectUpdateBegin(object sender, DetectUpdateBeginEventArgs e)
@@ -935,7 +904,7 @@ namespace Installer.BLL
             if (package != null)
             {
                 
-                Engine.Log(LogLevel.Standard, string.Format("Detected PackageId={0},Operation={1},Product Code=[{2}]", e.PackageId.ToString(), e.Operation.ToString(), e.ProductCode));
+                Engine.Log(LogLevel.Standard, string.Format("Detected PackageId={0},Operation={1},Product Code=[{2}]", e.PackageId, e.Operation, e.ProductCode));
                 
                 package.Operation = e.Operation;
                 package.RelatedMsiVersions.Add(e.Version);
@@ -1002,10 +971,7 @@ namespace Installer.BLL
             }
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "Unknown Error";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.WindowsInstaller, "DetectPackageComplete", e.Status, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.WindowsInstaller, "DetectPackageComplete", e.Status, "Unknown Error", 0, new string[0], 0));
             }
             LogEvent("DetectPackageComplete", string.Format("PackageId=[{0}], State=[{1}], Status=[0x{2}]", e.PackageId, e.State, e.Status.ToString("X")));
             LogEventStatus("DetectPackageComplete", e.Status);
@@ -1054,7 +1020,7 @@ namespace Installer.BLL
             {
                 // Detect runs many times, once per wizard page, so each package is built only
                 // once. Later passes update state but keep tags, names and directories.
-                if (!Packages.Exists(p => p.Id.ToString().ToUpperInvariant().Equals(e.PackageId.ToString().ToUpperInvariant(), StringComparison.OrdinalIgnoreCase)))
+                if (!Packages.Exists(p => p.Id.ToUpperInvariant().Equals(e.PackageId.ToUpperInvariant(), StringComparison.OrdinalIgnoreCase)))
                 {
                     var package = new Package(e.PackageId);
 
@@ -1329,10 +1295,7 @@ namespace Installer.BLL
                 if (e.Result != Result.TryAgain)
                 {
                     e.Result = Result.Error;
-                    string[] array = new string[0];
-                    String msg = "Hash mismatch on download: The file downloaded does not match the file requested.";
-                    ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.HttpServerAuthentication, e.PackageId, e.Status, msg, 0, array, 0);
-                    Business_Error(sender, e2);
+                    Business_Error(sender, new ErrorEventArgs(ErrorType.HttpServerAuthentication, e.PackageId, e.Status, "Hash mismatch on download: The file downloaded does not match the file requested.", 0, new string[0], 0));
                 }
                 else
                 {
@@ -1356,23 +1319,18 @@ namespace Installer.BLL
                 if (e.Result != Result.Ok)
                 {
                     e.Result = Result.Error;
-                    string[] array = new string[0];
-                    String msg = "Https Error: mismatch the file IDs or the file services unreachable";
-                    ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.WindowsInstaller, e.PackageId, e.Status, msg, 0, array, 0);
-                    Business_Error(sender, e2);
+                    Business_Error(sender, new ErrorEventArgs(ErrorType.WindowsInstaller, e.PackageId, e.Status, "Https Error: mismatch the file IDs or the file services unreachable", 0, new string[0], 0));
                 }
             }
         }
         void Business_CachePackageBegin(object sender, CachePackageBeginEventArgs e)
         {
-            LogEvent("CachePackageBegin", string.Format("PackageId=[{0}]", e.PackageId.ToString()));
+            LogEvent("CachePackageBegin", string.Format("PackageId=[{0}]", e.PackageId));
         }
         void Business_CacheComplete(object sender, CacheCompleteEventArgs e)
         {
             LogEvent("CacheComplete", string.Format("Status=[0x{0}]", e.Status.ToString("X")));
             LogEventStatus("CacheComplete", e.Status);
-
-            var installPage = CurrentUserControl as ProductInstallation;
         }
         void Business_CacheBegin(object sender, CacheBeginEventArgs e)
         {
@@ -1403,10 +1361,7 @@ namespace Installer.BLL
 
             if (e.Status != 0)
             {
-                string[] array = new string[0];
-                String msg = "HTTP Error: Download Interrupted.";
-                ErrorEventArgs e2 = new ErrorEventArgs(ErrorType.HttpServerAuthentication, e.PackageOrContainerId, e.Status, msg, 0, array, 0);
-                Business_Error(sender, e2);
+                Business_Error(sender, new ErrorEventArgs(ErrorType.HttpServerAuthentication, e.PackageOrContainerId, e.Status, "HTTP Error: Download Interrupted.", 0, new string[0], 0));
             }
             var installPage = CurrentUserControl as ProductInstallation;
             // This cast assumes the install page. During uninstall, CurrentUserControl is a
@@ -1750,7 +1705,7 @@ namespace Installer.BLL
 
         void Application_ThreadException(object sender, ThreadExceptionEventArgs args)
         {
-            Exception e = (Exception)args.Exception;
+            Exception e = args.Exception;
             Engine.Log(LogLevel.Error, String.Format("*** EXCEPTION *** TargetSite=[{0}], Message=[{1}].", e.TargetSite, e.Message));
 
             MessageBox.Show(mainForm, e.Message, strings.rsFatalMsg, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, 0, "https://support.vendor.example/kb/207974 ", "keyword");

@@ -61,7 +61,7 @@ namespace Installer.BLL
 			// action runs; an empty argument list throws here.
 			var firstArgument = ProductsHelper.CommandLineArguments[0].ToLower();
 			// A "productid" first argument takes a separate path and skips every action below.
-			if (firstArgument.ToLower().Contains("productid"))
+			if (firstArgument.Contains("productid"))
 			{
 				ProductsHelper.SetProductsByProductId();
 				return;

@@ -115,7 +115,6 @@ namespace Installer.BLL
 
             RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
             RSA.FromXmlString(publickey);
-            UnicodeEncoding byteConverter = new UnicodeEncoding();
             // ASCII encoding turns any non-ASCII character in the id or key into '?'.
             byte[] dataToEncrypt = Encoding.ASCII.GetBytes(rawvalue);
             // The false flag selects PKCS#1 v1.5 padding. Input longer than the key size allows
