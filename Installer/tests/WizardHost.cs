@@ -65,13 +65,14 @@ namespace Installer.Tests
             XDocument.Load(path).Root.Elements("Package").ToDictionary(p => (string)p.Attribute("Id"), p => (string)p.Attribute("State"));
 
         /// <summary>
-        /// Waits for an open window with this title and closes it with the given result.
+        /// Waits for an open window with this title, runs beforeClose on it while it is open (on its
+        /// thread) and closes it with the given result.
         /// </summary>
-        public static Form CloseWindow(string title, DialogResult result)
+        public static Form CloseWindow(string title, DialogResult result, Action<Form> beforeClose = null)
         {
             Form form = null;
             Until(() => (form = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Text == title)) != null);
-            form.Invoke((Action)(() => { form.DialogResult = result; form.Close(); }));
+            form.Invoke((Action)(() => { beforeClose?.Invoke(form); form.DialogResult = result; form.Close(); }));
             return form;
         }
 

@@ -178,8 +178,9 @@ namespace Installer.Tests
         public void HelpRun_ShowsTheSwitches_AndEndsCleanlyWhenClosed(string action)
         {
             using var host = new WizardHost(WizardHost.WriteState(), false, action);
-            var help = WizardHost.CloseWindow("Command line", DialogResult.OK);
-            Assert.Contains("/installdir:", help.Controls.OfType<TextBox>().Single().Text);
+            string helpText = null;
+            WizardHost.CloseWindow("Command line", DialogResult.OK, help => helpText = help.Controls.OfType<TextBox>().Single().Text);
+            Assert.Contains("/installdir:", helpText);
             Assert.True(host.ExitCode.Task.Wait(TimeSpan.FromSeconds(30)));
             Assert.Equal(0, host.ExitCode.Task.Result);
             Assert.DoesNotContain("EXCEPTION", host.Log.ToString());
