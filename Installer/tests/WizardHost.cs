@@ -68,12 +68,11 @@ namespace Installer.Tests
         /// Waits for an open window with this title, runs beforeClose on it while it is open (on its
         /// thread) and closes it with the given result.
         /// </summary>
-        public static Form CloseWindow(string title, DialogResult result, Action<Form> beforeClose = null)
+        public static void CloseWindow(string title, DialogResult result, Action<Form> beforeClose = null)
         {
             Form form = null;
             Until(() => (form = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Text == title)) != null);
             form.Invoke((Action)(() => { beforeClose?.Invoke(form); form.DialogResult = result; form.Close(); }));
-            return form;
         }
 
         public static string WriteState(params string[] presentPackageIds)
