@@ -6,10 +6,11 @@ namespace Installer.UIL
 {
     /// <summary>
     /// Product name, "n of m" text and progress bars for the engine's apply. The engine calls
-    /// these from its own thread.
+    /// these from its own thread; they run on the main form's thread, through the form.
     /// </summary>
     public class ProductInstallation : UserControl
     {
+        protected readonly Business business;
         protected readonly Label productLabel = new Label { Dock = DockStyle.Top, Height = 26 };
         protected readonly Label stepLabel = new Label { Dock = DockStyle.Top, Height = 26 };
         protected readonly ProgressBar firstBar = new ProgressBar { Dock = DockStyle.Top };
@@ -18,6 +19,7 @@ namespace Installer.UIL
 
         public ProductInstallation(Business business)
         {
+            this.business = business;
             Controls.Add(overallBar);
             Controls.Add(totalLabel);
             Controls.Add(firstBar);
@@ -25,24 +27,24 @@ namespace Installer.UIL
             Controls.Add(productLabel);
         }
 
-        public void SetProductName(string name) => this.OnUiThread(() => productLabel.Text = name);
-        public void ShowProduct(bool visible) => this.OnUiThread(() => productLabel.Visible = visible);
-        public void ShowRestorePointText() => this.OnUiThread(() => stepLabel.Text = strings.rsCreatingRestorePoint);
-        public void SetOverallAquireProgress(int percentage) => this.OnUiThread(() => firstBar.Value = percentage);
-        public void SetOverallExecuteProgress(int percentage) => this.OnUiThread(() => overallBar.Value = percentage);
+        public void SetProductName(string name) => business.mainForm.OnUiThread(() => productLabel.Text = name);
+        public void ShowProduct(bool visible) => business.mainForm.OnUiThread(() => productLabel.Visible = visible);
+        public void ShowRestorePointText() => business.mainForm.OnUiThread(() => stepLabel.Text = strings.rsCreatingRestorePoint);
+        public void SetOverallAquireProgress(int percentage) => business.mainForm.OnUiThread(() => firstBar.Value = percentage);
+        public void SetOverallExecuteProgress(int percentage) => business.mainForm.OnUiThread(() => overallBar.Value = percentage);
 
         public void ShowCacheAcquireBegin(string payloadId, int current, int count) =>
-            this.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductInstallationDownloadingXofY, current, count));
+            business.mainForm.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductInstallationDownloadingXofY, current, count));
 
-        public void ShowCacheAcquireComplete(string payloadId, int current, int count) => this.OnUiThread(() => firstBar.Value = 100);
+        public void ShowCacheAcquireComplete(string payloadId, int current, int count) => business.mainForm.OnUiThread(() => firstBar.Value = 100);
 
         public void ShowExecutePackageBegin(string packageId, int current, int count) =>
-            this.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductInstallationInstallingXofY, current, count));
+            business.mainForm.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductInstallationInstallingXofY, current, count));
 
         public void ShowExecutePackageComplete(string packageId, int current, int count) =>
-            this.OnUiThread(() => overallBar.Value = count == 0 ? 100 : System.Math.Min(100, 100 * current / count));
+            business.mainForm.OnUiThread(() => overallBar.Value = count == 0 ? 100 : System.Math.Min(100, 100 * current / count));
 
-        public void ShowApplyComplete() => this.OnUiThread(() => { stepLabel.Text = strings.rsProductInstallationDone; overallBar.Value = 100; });
+        public void ShowApplyComplete() => business.mainForm.OnUiThread(() => { stepLabel.Text = strings.rsProductInstallationDone; overallBar.Value = 100; });
     }
 
     /// <summary>
@@ -55,13 +57,13 @@ namespace Installer.UIL
             totalLabel.Text = strings.rsProductRemovalTotalProgress;
         }
 
-        public void SetPayloadExecuteProgress(int percentage) => this.OnUiThread(() => firstBar.Value = percentage);
+        public void SetPayloadExecuteProgress(int percentage) => business.mainForm.OnUiThread(() => firstBar.Value = percentage);
         public void SetOverallExecuteProgressFastTo100() => SetOverallExecuteProgress(100);
-        public void SetUninstallProgress(string text) => this.OnUiThread(() => stepLabel.Text = text);
+        public void SetUninstallProgress(string text) => business.mainForm.OnUiThread(() => stepLabel.Text = text);
 
         public new void ShowExecutePackageBegin(string packageId, int current, int count) =>
-            this.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductUninstallationInstallingXofY, current, count));
+            business.mainForm.OnUiThread(() => stepLabel.Text = string.Format(strings.rsProductUninstallationInstallingXofY, current, count));
 
-        public new void ShowApplyComplete() => this.OnUiThread(() => stepLabel.Text = strings.rsProductUninstallationDone);
+        public new void ShowApplyComplete() => business.mainForm.OnUiThread(() => stepLabel.Text = strings.rsProductUninstallationDone);
     }
 }

@@ -30,7 +30,7 @@ namespace Installer.UIL
 
         public void AddPackages()
         {
-            this.OnUiThread(() =>
+            business.mainForm.OnUiThread(() =>
             {
                 rows.Clear();
                 grid.Items.Clear();
